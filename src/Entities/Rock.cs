@@ -201,6 +201,30 @@ public partial class Rock: Actor
         Level.Particles.Emit(TheoCrystal.P_Impact, 12, position, positionRange, direction);
     }
 
+	private void OnCollideH(CollisionData data)
+	{
+		if (Math.Abs(Speed.X) > 100f)
+		{
+			Audio.Play("event:/game/05_mirror_temple/crystaltheo_hit_side", Position);
+			ImpactParticles(data.Direction);
+		}
+		Speed.X *= -0.4f;
+	}
+
+	private void OnCollideV(CollisionData data)
+	{
+		if (Speed.Y > 0f && hardVerticalHitSoundCooldown <= 0f)
+		{
+			Audio.Play("event:/game/05_mirror_temple/crystaltheo_hit_ground", Position);
+			hardVerticalHitSoundCooldown = 0.5f;
+		}
+		if (Speed.Y > 160f)
+		{
+			ImpactParticles(data.Direction);
+		}
+		Speed.Y = Speed.Y > 140f ? Speed.Y * -0.6f : 0f;
+	}
+
 	public override bool IsRiding(Solid solid)
 	{
 		if (Speed.Y == 0f)
