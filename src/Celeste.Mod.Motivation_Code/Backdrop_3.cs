@@ -34,12 +34,12 @@ namespace Celeste.Mod.Motivation.Backdrops {
 
             linesHorizontal = new List<float>();
             for (int i = 0; i < Engine.Height / space_in_between; i++) {
-                linesHorizontal.Add(Engine.Height / space_in_between * i);
+                linesHorizontal.Add(space_in_between * i);
             }
 
             linesVertical = new List<float>();
             for (int x = 0; x < Engine.Width / space_in_between; x++) {
-                linesVertical.Add(Engine.Width / space_in_between * x);
+                linesVertical.Add(space_in_between * x);
             }
         }
         public override void Update(Scene scene) {
