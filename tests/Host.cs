@@ -22,7 +22,6 @@ public static class Host
     // A 320-wide room holding the entities, backdrops and files (path, text) given.
     public static Level Play(string entities, string backdrops = "", Session session = null, int height = 184, params (string path, string text)[] files)
     {
-        _ = Module;
         string dir = Directory.CreateTempSubdirectory("motivation").FullName;
         foreach (var (path, text) in files)
         {
