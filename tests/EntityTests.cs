@@ -43,17 +43,24 @@ public class EntityTests
     public void FlagFromFile_FollowsItsParameterAndRereadsTheFileWhenEverestReportsIt()
     {
         const string options = "Assets/Ellavio/Motivation/map_options";
-        var level = Play(E("FlagFromFile", "flag=\"on\" parameter=\"Mode\" expected_value=\"yes\""), files: (options + ".txt", "PatchAnomalies=false\nMode=yes\n"));
+        var level = Play(E("FlagFromFile", "flag=\"on\" parameter=\"Mode\" expected_value=\"yes\""));
+        level.Step(1);
+        Assert.False(level.Session.GetFlag("on"));
+
+        string file = Path.Combine(Everest.Content.RoomFolder, options + ".txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, "PatchAnomalies=false\r\nMode=yes\r\n");
+        Everest.Content.TryGet(options, out ModAsset asset);
+        Everest.Content.Update(null, asset);
         level.Step(1);
         Assert.True(level.Session.GetFlag("on"));
 
-        File.WriteAllText(Path.Combine(Everest.Content.RoomFolder, options + ".txt"), "Mode=no\n");
+        File.WriteAllText(file, "Mode=no\n");
         Everest.Content.TryGet("Graphics/Sprites", out ModAsset other);
         Everest.Content.Update(other, other);
         level.Step(1);
         Assert.True(level.Session.GetFlag("on"));
 
-        Everest.Content.TryGet(options, out ModAsset asset);
         Everest.Content.Update(asset, asset);
         level.Step(1);
         Assert.False(level.Session.GetFlag("on"));
@@ -217,7 +224,7 @@ public class EntityTests
         }
         Assert.True(Run(4).trueEnding);
         Assert.False(Run(3).trueEnding);
-        var patched = Run(4, ("Assets/Ellavio/Motivation/map_options.txt", "PatchAnomalies=true\n"));
+        var patched = Run(4, ("Assets/Ellavio/Motivation/map_options.txt", "PatchAnomalies=true\r\n"));
         Assert.False(patched.trueEnding);
         Assert.Contains("No anomalies", patched.text);
     }

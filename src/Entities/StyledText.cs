@@ -398,7 +398,7 @@ public class StyledText: Entity
         {
             file.Stream.Position = 0L;
             using StreamReader stream_reader = new(file.Stream);
-            string[] input = stream_reader.ReadToEnd().Split(Environment.NewLine);
+            string[] input = stream_reader.ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 			for (int i = 0; i < input.Length; i++)
 			{
 				string[] key_value = input[i].Split("=");

@@ -48,7 +48,7 @@ namespace Celeste.Mod.Motivation.Entities
 
         private void ReadFile(ModAsset prev, ModAsset next)
         {
-            if (prev.PathVirtual != "Assets/Ellavio/Motivation/map_options")
+            if ((prev ?? next).PathVirtual != "Assets/Ellavio/Motivation/map_options")
                 return;
 
             CreateValues();
@@ -65,7 +65,7 @@ namespace Celeste.Mod.Motivation.Entities
                 asset.Stream.Position = 0;
                 using (StreamReader r = new StreamReader(asset.Stream))
                 {
-                    widgets = r.ReadToEnd().Split(Environment.NewLine);
+                    widgets = r.ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 }
             }
 
@@ -81,7 +81,7 @@ namespace Celeste.Mod.Motivation.Entities
         public override void Update()
         {
             base.Update();
-            bool state = parameters[parameter] == expected_value;
+            bool state = parameters.TryGetValue(parameter, out string value) && value == expected_value;
             SceneAs<Level>().Session.SetFlag(flag, state);
         }
     }
