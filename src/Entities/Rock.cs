@@ -68,7 +68,7 @@ public partial class Rock: Actor
 		Hold.SpeedGetter = () => Speed;
 		onCollideH = OnCollideH;
 		onCollideV = OnCollideV;
-		base.LiftSpeedGraceTime = 0.1f;
+		LiftSpeedGraceTime = 0.1f;
 		Add(Hold);
 		dead = false;
         show_rope = data.Bool("show_rope");
@@ -107,7 +107,7 @@ public partial class Rock: Actor
 			{
 				entity.Die(-Vector2.UnitX * (int)entity.Facing);
 			}
-			Add(new DeathEffect(Color.ForestGreen, base.Center - Position));
+			Add(new DeathEffect(Color.ForestGreen, Center - Position));
 			sprite.Visible = false;
 			Depth = -1000000;
 			AllowPushing = false;
@@ -118,16 +118,16 @@ public partial class Rock: Actor
     {
         if (!Hold.IsHeld)
         {
-            Speed = Calc.SafeNormalize(base.Center - seeker.Center, 120f);
+            Speed = Calc.SafeNormalize(Center - seeker.Center, 120f);
         }
         Audio.Play("event:/game/05_mirror_temple/crystaltheo_hit_side", Position);
     }
 
     public void HitSpinner(Entity spinner)
 	{
-		if (!Hold.IsHeld && Speed.Length() < 0.01f && base.LiftSpeed.Length() < 0.01f && (previousPosition - base.ExactPosition).Length() < 0.01f && base.OnGround(1))
+		if (!Hold.IsHeld && Speed.Length() < 0.01f && LiftSpeed.Length() < 0.01f && (previousPosition - ExactPosition).Length() < 0.01f && OnGround(1))
 		{
-			int num = Math.Sign(base.X - spinner.X);
+			int num = Math.Sign(X - spinner.X);
 			if (num == 0)
 			{
 				num = 1;
@@ -314,7 +314,7 @@ public partial class Rock: Actor
 					target = 0f;
 				}
 				Speed.X = Calc.Approach(Speed.X, target, 800f * Engine.DeltaTime);
-				Vector2 liftSpeed = base.LiftSpeed;
+				Vector2 liftSpeed = LiftSpeed;
 				if (liftSpeed == Vector2.Zero && prevLiftSpeed != Vector2.Zero)
 				{
 					Speed = prevLiftSpeed;
@@ -366,7 +366,7 @@ public partial class Rock: Actor
 			if (Center.X > Level.Bounds.Right)
 			{
 				MoveH(32f * Engine.DeltaTime);
-				if (Left - 8f > (float)Level.Bounds.Right)
+				if (Left - 8f > Level.Bounds.Right)
 				{
 					RemoveSelf();
 				}
@@ -382,13 +382,13 @@ public partial class Rock: Actor
 				Top = Level.Bounds.Top + 4;
 				Speed.Y = 0f;
 			}
-			else if (Bottom > (float)Level.Bounds.Bottom && SaveData.Instance.Assists.Invincible)
+			else if (Bottom > Level.Bounds.Bottom && SaveData.Instance.Assists.Invincible)
 			{
 				Bottom = Level.Bounds.Bottom;
 				Speed.Y = -300f;
 				Audio.Play("event:/game/general/assist_screenbottom", Position);
 			}
-			else if (Top > (float)Level.Bounds.Bottom)
+			else if (Top > Level.Bounds.Bottom)
 			{
 				Die();
 			}

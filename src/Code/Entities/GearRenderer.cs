@@ -21,7 +21,7 @@ namespace Celeste.Mod.Motivation.Entities
         public GearRenderer()
         {
             sprites = new Dictionary<(int variant, float size), Sprite>();
-            base.AddTag(Tags.Persistent);
+            AddTag(Tags.Persistent);
             Instance = this;
         }
 
