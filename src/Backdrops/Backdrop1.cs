@@ -14,8 +14,7 @@ namespace Celeste.Mod.Motivation.Backdrops {
             left = element.AttrFloat("left", 0);
             right = element.AttrFloat("right", 0);
             time_per_line = element.AttrFloat("time_per_line", 0);
-            var c = element.AttrInt("lines", 0);
-            lines = new float[c];
+            lines = new float[element.AttrInt("lines", 0)];
             for (int i = 0; i < lines.Length; i++) {
                 lines[i] = i / (float)lines.Length;
             }

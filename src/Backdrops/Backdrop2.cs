@@ -15,8 +15,7 @@ namespace Celeste.Mod.Motivation.Backdrops {
             up = element.AttrFloat("up", 0);
             down = element.AttrFloat("down", 0);
             time_per_line = element.AttrFloat("time_per_line", 0);
-            var c = element.AttrInt("lines", 0);
-            lines = new float[c];
+            lines = new float[element.AttrInt("lines", 0)];
             for (int i = 0; i < lines.Length; i++) {
                 lines[i] = i / (float)lines.Length;
             }
