@@ -127,12 +127,12 @@ public partial class Rock: Actor
 	{
 		if (!Hold.IsHeld && Speed.Length() < 0.01f && LiftSpeed.Length() < 0.01f && (previousPosition - ExactPosition).Length() < 0.01f && OnGround(1))
 		{
-			int num = Math.Sign(X - spinner.X);
-			if (num == 0)
+			int direction = Math.Sign(X - spinner.X);
+			if (direction == 0)
 			{
-				num = 1;
+				direction = 1;
 			}
-			Speed.X = num * 120f;
+			Speed.X = direction * 120f;
 			Speed.Y = -30f;
 		}
 	}
@@ -345,12 +345,12 @@ public partial class Rock: Actor
 				{
 					maxFall *= 0.5f;
 				}
-				float num = 350f;
+				float friction = 350f;
 				if (Speed.Y < 0f)
 				{
-					num *= 0.5f;
+					friction *= 0.5f;
 				}
-				Speed.X = Calc.Approach(Speed.X, 0f, num * Engine.DeltaTime);
+				Speed.X = Calc.Approach(Speed.X, 0f, friction * Engine.DeltaTime);
 				if (noGravityTimer > 0f)
 				{
 					noGravityTimer -= Engine.DeltaTime;

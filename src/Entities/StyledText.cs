@@ -63,7 +63,7 @@ public class StyledText: Entity
         if (text.Length > 0)
         {
             char last = text.Last();
-            (text) = text[..^1];
+            text = text[..^1];
             if (!char.IsWhiteSpace(last))
             {
                 Audio.Play("event:/Ellavio_Motivation/SFXs/StyledText/write");
@@ -392,7 +392,7 @@ public class StyledText: Entity
 
         yield return 2f;
 
-		bool bool_value = false;
+		bool patch_anomalies = false;
 
         if (Everest.Content.TryGet("Assets/Ellavio/Motivation/map_options", out ModAsset file))
         {
@@ -405,12 +405,12 @@ public class StyledText: Entity
 
                 if (key_value[0] == "PatchAnomalies" && key_value[1] == "true")
                 {
-                    bool_value = true;
+                    patch_anomalies = true;
                 }
             }
         }
 
-		if (bool_value)
+		if (patch_anomalies)
 		{
 			string cont4 = "Key \"PatchAnomalies\" is set to true.";
 			for (int i = 0; i < cont4.Length; i++)

@@ -47,14 +47,14 @@ namespace Celeste.Mod.Motivation.Entities
             Draw.Rect(Collider, Color.Black * wave.Counter * 0.2f);
             Draw.HollowRect(Collider, Color.White * wave.Value * 0.2f);
 
-            Vector2 aaa = offset_direction * distance;
+            Vector2 offset = offset_direction * distance;
 
 
-            Collider.Position += aaa;
+            Collider.Position += offset;
             base.Render();
             Draw.Rect(Collider, Color.Black);
             Draw.HollowRect(Collider, Color.White);
-            Collider.Position -= aaa;
+            Collider.Position -= offset;
         }
     }
 }

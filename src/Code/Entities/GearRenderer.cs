@@ -29,11 +29,11 @@ namespace Celeste.Mod.Motivation.Entities
 
             if (!sprites.ContainsKey((variant, size)))
             {
-                Sprite value = GFX.SpriteBank.Create("Ellavio_Motivation_Gear");
+                Sprite sprite = GFX.SpriteBank.Create("Ellavio_Motivation_Gear");
                 
-                value.Scale = Vector2.One * size;
-                value.Play("variant"+variant, false, false);
-                sprites.Add((variant, size), value);
+                sprite.Scale = Vector2.One * size;
+                sprite.Play("variant"+variant, false, false);
+                sprites.Add((variant, size), sprite);
             }
         }
 
