@@ -58,23 +58,23 @@ namespace Celeste.Mod.Motivation.Entities
         {
             parameters.Clear();
 
-            string[] widgets = new string[] { };
+            string[] lines = new string[] { };
 
             if (Everest.Content.TryGet("Assets/Ellavio/Motivation/map_options", out var asset))
             {
                 asset.Stream.Position = 0;
                 using (StreamReader r = new StreamReader(asset.Stream))
                 {
-                    widgets = r.ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                    lines = r.ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
                 }
             }
 
-            for (int i = 0; i < widgets.Length; i++)
+            for (int i = 0; i < lines.Length; i++)
             {
-                var sp = widgets[i].Split("=");
-                if (sp.Length < 2)
+                var key_value = lines[i].Split("=");
+                if (key_value.Length < 2)
                     continue;
-                parameters[sp[0]] = sp[1];
+                parameters[key_value[0]] = key_value[1];
             }
         }
 
