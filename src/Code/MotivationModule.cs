@@ -18,7 +18,7 @@ namespace Celeste.Mod.Motivation
         public MotivationModule()
         {
             Instance = this;
-            global::Celeste.Mod.Logger.SetLogLevel(nameof(MotivationModule), LogLevel.Verbose);
+            Logger.SetLogLevel(nameof(MotivationModule), LogLevel.Verbose);
         }
 
         public override void Load()
